@@ -42,13 +42,13 @@ class CheckReportOffsetHelpPanelTask : WorkflowPanelTask
         {
             switch (m_offsetHelpType)
             {
-                case CheckReportOffsetHelpType.Inward:
+                case CheckReportOffsetHelpType.InwardOffset:
                     HelpBitmapControl.SetBitmap(SCS900Bitmaps.Fitting_Inward_Offset, true);
                     break;
-                case CheckReportOffsetHelpType.Station:
+                case CheckReportOffsetHelpType.StationOffset:
                     HelpBitmapControl.SetBitmap(SCS900Bitmaps.Fitting_Station_Offset, true);
                     break;
-                case CheckReportOffsetHelpType.Vertical:
+                case CheckReportOffsetHelpType.VerticalOffset:
                     HelpBitmapControl.SetBitmap(SCS900Bitmaps.Fitting_Vertical_Offset, true);
                     break;
             }
@@ -57,13 +57,13 @@ class CheckReportOffsetHelpPanelTask : WorkflowPanelTask
         {
             switch (m_offsetHelpType)
             {
-                case CheckReportOffsetHelpType.Inward:
+                case CheckReportOffsetHelpType.InwardOffset:
                     HelpBitmapControl.SetBitmap(SCS900Bitmaps.Headwall_Inward_Offset, true);
                     break;
-                case CheckReportOffsetHelpType.Station:
+                case CheckReportOffsetHelpType.StationOffset:
                     HelpBitmapControl.SetBitmap(SCS900Bitmaps.Headwall_Station_Offset, true);
                     break;
-                case CheckReportOffsetHelpType.Vertical:
+                case CheckReportOffsetHelpType.VerticalOffset:
                     HelpBitmapControl.SetBitmap(SCS900Bitmaps.Headwall_Vertical_Offset, true);
                     break;
             }

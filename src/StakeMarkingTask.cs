@@ -27,7 +27,7 @@ class StakeMarkingTask : StakeMarkingReportPanelTask
     /// </summary>
     /// <param name="item">The item flag.</param>
     /// <returns><c>true</c> if the item is enabled; otherwise, <c>false</c>.</returns>
-    protected override bool IsItemEnabled(uint item)
+    protected override bool IsReportItemEnabled(uint item)
     {
         uint enabledItems = (uint)this.GetData(XorStringDecoder.Decode("", 58022));
 

@@ -30,7 +30,7 @@ namespace Brimeto.SCS900.Reports
                     break;
             }
 
-            BitmapPanelTask bitmapTask = new BitmapPanelTask(args);
+            CheckReportOffsetHelpPanelTask bitmapTask = new CheckReportOffsetHelpPanelTask(args);
             AddInitialTask(bitmapTask);
             SetFinalTask(bitmapTask);
             ShowOkButton(false);

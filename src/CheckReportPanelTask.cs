@@ -15,7 +15,9 @@ using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Testing.API;
 using Brimeto.SCS900.UI;
 
-internal class CheckReportPanel : WorkflowPanelTask
+namespace Brimeto.SCS900.Reports;
+
+internal class CheckReportPanelTask : WorkflowPanelTask
 {
     #region Private Members
     private IGCCompoundControl m_checkTypeControl;
@@ -66,7 +68,7 @@ internal class CheckReportPanel : WorkflowPanelTask
     private const int MaxBarcodeCount = 3;
     #endregion  // Private Members
 
-    public CheckReportPanel(IWorkflowArgs args)
+    public CheckReportPanelTask(IWorkflowArgs args)
         : base(args)
     {
     }
@@ -371,6 +373,7 @@ internal class CheckReportPanel : WorkflowPanelTask
             designPointControl.LabelText = SCS900Strings.Lbl_DesignPoint;
             designPointControl.ValueWidthType = UIControlWidthType.Fixed;
             designPointControl.ValueText = NLSmartString.FromFixedText(m_CheckData.DesignPointName);
+            panel.AddControl(designPointControl);
         }
 
         if (!bSimpleShot)
@@ -379,6 +382,7 @@ internal class CheckReportPanel : WorkflowPanelTask
             m_editPointNamesCheckBox.ItemClick += OnEditPointNamesItemClick;
             m_iEditPointNamesIndex = m_editPointNamesCheckBox.AddCheckBox(SCS900Strings.Lbl_EditStakeoutPointNames);
             m_editPointNamesCheckBox.SetChecked(m_iEditPointNamesIndex, CheckMarkingWorkflowArgs.UseDesignName.IntValue == 0);
+            panel.AddControl(m_editPointNamesCheckBox);
         }
 
         m_pointNameEditTextControl = UIFactory.CreateEditableTextControl();
@@ -444,6 +448,7 @@ internal class CheckReportPanel : WorkflowPanelTask
             pointGroupItem.AddItem(m_pointNameEditTextControl.LabelText, m_pointNameEditTextControl.ValueText);
             pointGroupItem.AddItem(m_pointCodeEditTextControl.LabelText, m_pointCodeEditTextControl.ValueText);
             pointReportControl.AddReportItem(pointGroupItem);
+            panel.AddControl(pointReportControl);
         }
 
         panel.SetMainControl(m_reportControl, false);
@@ -511,7 +516,7 @@ internal class CheckReportPanel : WorkflowPanelTask
         m_stationOffsetTextControl.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ThreeDigits).ToString(0.0, true, true);
 
         m_btnStationOffsetHistory = GetUIFactory().CreateBitmapButtonControl(UIBitmapButton.History, false);
-        m_btnStationOffsetHistory.ApplicationData = CheckReportOffsetHelpType.StationAlong;
+        m_btnStationOffsetHistory.ApplicationData = CheckReportOffsetHelpType.StationOffset;
         m_btnStationOffsetHistory.Click += new EventHandler(OnOrientationHistoryClicked);
         m_stationOffsetTextControl.AddBitmapButton(m_btnStationOffsetHistory);
 
@@ -523,7 +528,7 @@ internal class CheckReportPanel : WorkflowPanelTask
         m_inwardOffsetTextControl.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ThreeDigits).ToString(0.0, true, true);
 
         m_btnInwardOffsetHistory = GetUIFactory().CreateBitmapButtonControl(UIBitmapButton.History, false);
-        m_btnInwardOffsetHistory.ApplicationData = CheckReportOffsetHelpType.Inward;
+        m_btnInwardOffsetHistory.ApplicationData = CheckReportOffsetHelpType.InwardOffset;
         m_btnInwardOffsetHistory.Click += new EventHandler(OnOrientationHistoryClicked);
         m_inwardOffsetTextControl.AddBitmapButton(m_btnInwardOffsetHistory);
 
@@ -535,7 +540,7 @@ internal class CheckReportPanel : WorkflowPanelTask
         m_verticalOffsetTextControl.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ThreeDigits).ToString(0.0, true, true);
 
         m_btnVerticalOffsetHistory = GetUIFactory().CreateBitmapButtonControl(UIBitmapButton.History, false);
-        m_btnVerticalOffsetHistory.ApplicationData = CheckReportOffsetHelpType.Elevation;
+        m_btnVerticalOffsetHistory.ApplicationData = CheckReportOffsetHelpType.VerticalOffset;
         m_btnVerticalOffsetHistory.Click += new EventHandler(OnOrientationHistoryClicked);
         m_verticalOffsetTextControl.AddBitmapButton(m_btnVerticalOffsetHistory);
 
