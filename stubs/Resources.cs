@@ -15,7 +15,7 @@ namespace Brimeto.SCS900.Resources
         static string Words(string name)
         {
             name = Regex.Replace(name, "^(Lbl_?|lbl_|Btn_|Err_|Title_|Msg_|Query_|Txt_|Warning_|Value_|Task_|Workflow_|Filter_|Instructions_)", "");
-            name = Regex.Replace(name.Replace("Format", "").Replace('_', ' '), "(?<=[a-z])(?=[A-Z])", " ").Trim();
+            name = Regex.Replace(name.Replace("Format", "").Replace('_', ' '), "(?<=[a-z])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])", " ").Trim();
             return name.Substring(0, 1).ToUpperInvariant() + name.Substring(1).ToLowerInvariant();
         }
 

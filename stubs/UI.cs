@@ -247,7 +247,6 @@ namespace Brimeto.SCS900.UI
                 case "edit":
                     return LabelText + ": " + ValueText + (Enabled ? "" : " (disabled)")
                         + string.Concat(BitmapButtons.Select((b, k) => " (" + k + ":" + b.Kind + ")"));
-                case "button": return "[" + Kind + ":" + (ApplicationData ?? AutomationID) + "]";
                 case "checkbox": return string.Join("  ", Boxes.Select((b, i) => (IsChecked(i) ? "[x] " : "[ ] ") + b));
                 case "buttons": return string.Join("  ", Buttons.Select(b => "<" + b.Key + ">"));
                 case "bitmap": return "bitmap " + Bitmap;
@@ -263,7 +262,8 @@ namespace Brimeto.SCS900.UI
         {
             if (verb == "type")
             {
-                if (ReadOnly) ValueEditing?.Invoke(this, EventArgs.Empty);
+                // editing a read-only value is handed to the row's buttons, which carry the row
+                if (ReadOnly) ValueEditing?.Invoke(BitmapButtons.FirstOrDefault() ?? this, EventArgs.Empty);
                 else ValueText = NLSmartString.FromFixedText(arg);
             }
             else if (verb == "check")

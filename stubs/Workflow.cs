@@ -187,9 +187,9 @@ namespace Brimeto.SCS900.Framework.Workflow
                 OnInit();
                 var factory = new GCUIFactory();
                 WorkflowPanelTask[] tasks = m_tabs ?? new[] { m_initial };
+                m_active = m_tabSelector != null ? m_tabSelector() : m_initial;
                 foreach (WorkflowPanelTask task in tasks)
                     task.CreatePanel(this, factory);
-                m_active = m_tabSelector != null ? m_tabSelector() : m_initial;
                 while (true)
                 {
                     string line = OkPosted ? "ok" : ReadCommand();
