@@ -185,9 +185,9 @@ namespace Brimeto.SCS900.Framework.Settings
     {
         public static WOSettings Instance { get; } = new WOSettings();
 
-        /// <summary>The open work order's folder.</summary>
+        /// <summary>The open work order's folder, ending with a separator.</summary>
         public string MediaPath => Path.Combine(AllSiteSettings.ProjectPath, WorkflowArgs.OpenWOWorkflowArgs.SelectedSite.StringValue,
-            WorkflowArgs.OpenWOWorkflowArgs.SelectedWorkOrder.StringValue + ".wo");
+            WorkflowArgs.OpenWOWorkflowArgs.SelectedWorkOrder.StringValue + ".wo") + Path.DirectorySeparatorChar;
     }
 }
 

@@ -232,7 +232,7 @@ namespace Brimeto.SCS900.Framework.Workflow
                     }
                     catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
                     {
-                        HostScreen.Show("no such control or command: " + line);
+                        HostScreen.Show("[error] " + line + ": " + e.Message);
                     }
                 }
             }
