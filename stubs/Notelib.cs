@@ -15,7 +15,6 @@ namespace Brimeto.Notelib
         public static NLSmartString FromFixedText(params NLSmartString[] parts) => new NLSmartString(string.Join(" ", parts.Select(p => p?.ToString())));
         public static NLSmartString From(object value) => new NLSmartString(Convert.ToString(value, CultureInfo.InvariantCulture));
         public bool IsEmpty() => m_text.Length == 0;
-        public int Length => m_text.Length;
         public string ToUSEnglish() => m_text;
         public override string ToString() => m_text;
         public override bool Equals(object obj) => obj is NLSmartString s && s.m_text == m_text;
