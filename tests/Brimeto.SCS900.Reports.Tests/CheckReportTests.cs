@@ -43,15 +43,7 @@ namespace Brimeto.SCS900.Reports.Tests
                 .Select(r => r.eInspectionResult));
 
         /// <summary>Runs the host's workflow with typed lines; an Action in between runs when the screen reads the next line.</summary>
-        static bool Play(TestHost host, params object[] items)
-        {
-            HostScreen.In = new Script(items);
-            var screen = new StringWriter();
-            HostScreen.Out = screen;
-            bool accepted = host.Workflow.Run();
-            host.Screen = screen.ToString();
-            return accepted;
-        }
+        static bool Play(TestHost host, params object[] items) => host.Run(new Script(items));
 
         class Script : TextReader
         {

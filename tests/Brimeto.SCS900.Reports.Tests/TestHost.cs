@@ -28,9 +28,12 @@ namespace Brimeto.SCS900.Reports.Tests
         }
 
         /// <summary>Runs the workflow on the screen; each line is what the user types.</summary>
-        public bool Run(params string[] input)
+        public bool Run(params string[] input) => Run(new StringReader(string.Join("\n", input) + "\n"));
+
+        /// <summary>Runs the workflow on the screen, reading what the user types from the reader.</summary>
+        public bool Run(TextReader input)
         {
-            HostScreen.In = new StringReader(string.Join("\n", input) + "\n");
+            HostScreen.In = input;
             var screen = new StringWriter();
             HostScreen.Out = screen;
             bool accepted = Workflow.Run();
