@@ -1148,6 +1148,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
             m_bFailed = false;
             m_bPassed = false;
             UpdateStaticText();
+            RefreshRequested?.Invoke();
         }
 
         private void UpdateStaticText()

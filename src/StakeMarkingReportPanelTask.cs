@@ -362,6 +362,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
     }
 
     m_reportCtl.RemoveAllItems();
+    m_ptInTolReportCtl.RemoveAllItems();
     UI.IGCReportControl reportCtl = m_reportCtl;
 
     foreach (ReportGroupItem item in report.GetReportGroupItems())

@@ -2,7 +2,10 @@ using System;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Data.DataManagement;
 using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.Resources;
+using Brimeto.SCS900.UI;
 using Xunit;
 
 namespace Brimeto.SCS900.Reports.Tests
@@ -124,8 +127,45 @@ namespace Brimeto.SCS900.Reports.Tests
 
             string after = host.Screen.Substring(host.Screen.IndexOf("[PointTextReport]", StringComparison.Ordinal));
             Assert.Equal(replaced, after.Contains("Go north: 0.010"));
+            Assert.Equal(2, after.Split(new[] { "Slope distance" }, StringSplitOptions.None).Length);
             Assert.Equal(replaced, !ReferenceEquals(before, host.Data(SCS900Data.Report)));
             Assert.IsType<Report>(host.Data(SCS900Data.Report));
+        }
+
+        internal class FxlCodePanel : StakeMarkingReportPanelTask
+        {
+            public FxlCodePanel(IWorkflowArgs args) : base(args) { }
+
+            protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
+            {
+                bool created = base.OnCreatePanel(panel, UIFactory);
+                RunStakeMarkingWorkflow();
+                return created;
+            }
+        }
+
+        internal class FxlCodeReport : StakeReportBase
+        {
+            public FxlCodeReport(IWorkflowArgs args) : base(args)
+            {
+                var task = new FxlCodePanel(Args);
+                AddInitialTask(task);
+                SetFinalTask(task);
+            }
+        }
+
+        [Fact]
+        public void SelectFxlCodeIsBehindTheLicenceAndTheStakedPointNameFillsTheCode()
+        {
+            var host = new TestHost("StakeReport", "StakeMarking.LastStkCodeEntered = 1");
+            host.Run("cancel");
+            Assert.DoesNotContain(SCS900Strings.Btn_SelectFXLCode.ToString(), host.Screen);
+
+            host.Workflow = new FxlCodeReport(host.Workflow.Args);
+            host.Run("S9", "cancel");
+            Assert.Contains("[StakeoutPoints] host workflow: point name (empty cancels) > S9", host.Screen);
+            Assert.Contains("  7. Point code: S9\n", host.Screen.Replace("\r", ""));
+            Assert.False(StakeMarkingWorkflowArgs.LastStkCodeEntered.BoolValue);
         }
 
         [Fact]
