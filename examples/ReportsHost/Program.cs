@@ -11,14 +11,20 @@ public static class Program
     public static readonly string[] Workflows = { "CheckReport", "CheckFullReport", "GradeReportWorkflow", "MeasureTopOfStakeReport",
         "ShowOffsetHelpBitmapWorkfow", "StakeReport", "StakeFullReport", "StakeRoadReport", "StakeRoadFullReport" };
 
-    /// <summary>Loads the job folder, registers the project's workflows and creates the named one with the data the host hands it.</summary>
-    public static IWorkflow Create(string name, string jobFolder)
+    /// <summary>Loads the job folder, fills the data the host hands a report in and registers the project's workflows.</summary>
+    public static WorkflowArgs Load(string jobFolder)
     {
         WorkflowArgs args = HostJob.Load(jobFolder);
         args.SetData(XorStringDecoder.Decode("", 58022), uint.Parse(HostSettings.Get("Stake.RoadItems", "0")));
         args.SetData(WorkflowArgsConstants.SelectedOrientationOptions, Enum.Parse(typeof(CheckReportOffsetHelpType), HostSettings.Get("Check.OffsetHelpType", "StationOffset")));
-        args.SetKeys.Clear();
         WorkflowManager.Instance.Register(WORKFLOW_TYPE.InsertNewCheckOffsetOrientation, a => new ShowOffsetHelpBitmapWorkfow(a));
+        return args;
+    }
+
+    /// <summary>Creates the named report workflow on the workflow data, as the host opens a report.</summary>
+    public static IWorkflow Create(string name, WorkflowArgs args)
+    {
+        args.SetKeys.Clear();
         switch (name)
         {
             case "CheckReport": return new CheckReport(args);
@@ -36,17 +42,21 @@ public static class Program
 
     public static int Main(string[] argv)
     {
-        IWorkflow workflow = argv.Length == 2 ? Create(argv[0], argv[1]) : null;
+        IWorkflow workflow = argv.Length == 2 ? Create(argv[0], Load(argv[1])) : null;
         if (workflow == null)
         {
             Console.WriteLine("usage: ReportsHost.exe <workflow> <job folder>; workflows: " + string.Join(", ", Workflows));
             return 1;
         }
         var args = (WorkflowArgs)workflow.Args;
-        bool accepted = workflow.Run();
-        HostScreen.Show(accepted ? "accepted" : "cancelled");
-        foreach (string key in args.SetKeys)
-            HostScreen.Show(key + " = " + HostJob.Show(args.Values[key]));
+        do
+        {
+            bool accepted = workflow.Run();
+            HostScreen.Show(accepted ? "accepted" : "cancelled");
+            foreach (string key in args.SetKeys)
+                HostScreen.Show(key + " = " + HostJob.Show(args.Values[key]));
+        }
+        while (HostScreen.AskYes("[host] open " + argv[0] + " again") && (workflow = Create(argv[0], args)) != null);
         return 0;
     }
 }

@@ -177,7 +177,7 @@ namespace Brimeto.SCS900.Reports.Tests
 
             Assert.Contains("tabs: *1:Report  2:Diagram", host.Screen);
             Assert.Contains("tabs: 1:Report  *2:Diagram\n  1. bitmap StakeDiagram\n", host.Screen.Replace("\r", ""));
-            host.Workflow = new StakeFullReport(host.Workflow.Args);
+            host.Workflow = Program.Create("StakeFullReport", host.Args);
 
             Assert.True(host.Run("ok"));
 
@@ -193,8 +193,11 @@ namespace Brimeto.SCS900.Reports.Tests
             var host = new TestHost("StakeFullReport");
 
             Assert.False(host.Run("tab 2", "tab 1", "cancel"));
+            host.Workflow = Program.Create("StakeFullReport", host.Args);
 
-            Assert.False(GlobalData.bStakeReportDiagram);
+            Assert.False(host.Run("cancel"));
+
+            Assert.StartsWith("== Stake report\ntabs: *1:Report  2:Diagram\n", host.Screen.Replace("\r", ""));
         }
 
         [Theory]

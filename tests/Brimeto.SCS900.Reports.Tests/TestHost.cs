@@ -24,7 +24,7 @@ namespace Brimeto.SCS900.Reports.Tests
             string job = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "job");
             File.Copy(Path.Combine(job, "points.csv"), Path.Combine(Folder, "points.csv"));
             File.WriteAllText(Path.Combine(Folder, "settings.txt"), File.ReadAllText(Path.Combine(job, "settings.txt")) + string.Join("\n", settings) + "\n");
-            Workflow = Program.Create(workflow, Folder);
+            Workflow = Program.Create(workflow, Program.Load(Folder));
         }
 
         /// <summary>Runs the workflow on the screen; each line is what the user types.</summary>
