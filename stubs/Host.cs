@@ -180,11 +180,14 @@ namespace Brimeto.SCS900.Framework.Workflow
             args.SetData(WorkflowArgsConstants.CheckPointKeyName, S("Check.PointKeyName"));
 
             // stake reports
-            NLLocation measured = HostSettings.GetLocation("Stake.MeasuredPosition");
-            var map = new PositionMapModel(HostSettings.GetLocation("Stake.DesignPosition"));
-            args.SetData(SCS900Data.PositionMapModel, map);
-            args.SetData(SCS900Data.StakePointReportLocation, measured);
-            args.SetData(SCS900Data.Report, map.GenerateReport(measured));
+            NLLocation measured = HostSettings.GetLocation("Stake.MeasuredPosition"), design = HostSettings.GetLocation("Stake.DesignPosition");
+            if (measured != null && design != null)
+            {
+                var map = new PositionMapModel(design);
+                args.SetData(SCS900Data.PositionMapModel, map);
+                args.SetData(SCS900Data.StakePointReportLocation, measured);
+                args.SetData(SCS900Data.Report, map.GenerateReport(measured));
+            }
             args.SetData(SCS900Data.StakeoutPointValueTypes, uint.Parse(S("Stake.Items", "0")));
             args.SetData(SCS900Data.SelectedDesignPointName, NLSmartString.FromFixedText(S("Stake.DesignPoint")));
             args.SetData(SCS900Data.LastRCSEntered, S("Stake.LastCode"));

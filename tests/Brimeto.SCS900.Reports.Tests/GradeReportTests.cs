@@ -46,6 +46,19 @@ namespace Brimeto.SCS900.Reports.Tests
         }
 
         [Fact]
+        public void AFolderWithOnlyTheGradeSettingsLoads()
+        {
+            var host = new TestHost("GradeReportWorkflow");
+            File.WriteAllLines(Path.Combine(host.Folder, "settings.txt"), new[] { "DesignSurface.Plane = 100,0,0", Extents, "Tolerance.Cut = 0.05", "Tolerance.Fill = 0.05" });
+            host.Workflow = Program.Create("GradeReportWorkflow", Program.Load(host.Folder));
+
+            Assert.True(host.Run("ok"));
+
+            Assert.Contains("Total points checked: 4", host.Screen);
+            Assert.Contains("Max high error: 0.100", File.ReadAllText(Path.Combine(host.Folder, "tasklog.txt")));
+        }
+
+        [Fact]
         public void NoPointOnTheDesignGivesZeroCounts()
         {
             var host = new TestHost("GradeReportWorkflow", "DesignSurface.Extents = 200,200,300,300");
