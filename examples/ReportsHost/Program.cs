@@ -49,14 +49,15 @@ public static class Program
             return 1;
         }
         var args = (WorkflowArgs)workflow.Args;
-        do
+        while (true)
         {
             bool accepted = workflow.Run();
             HostScreen.Show(accepted ? "accepted" : "cancelled");
             foreach (string key in args.SetKeys)
                 HostScreen.Show(key + " = " + HostJob.Show(args.Values[key]));
+            if (!HostScreen.AskYes("[host] open " + argv[0] + " again"))
+                return 0;
+            workflow = Create(argv[0], args);
         }
-        while (HostScreen.AskYes("[host] open " + argv[0] + " again") && (workflow = Create(argv[0], args)) != null);
-        return 0;
     }
 }
