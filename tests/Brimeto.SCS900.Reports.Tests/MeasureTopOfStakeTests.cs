@@ -102,6 +102,8 @@ namespace Brimeto.SCS900.Reports.Tests
         [InlineData("MeasureMode = STANDARD|" + Instrument + "|Instrument.Shot = 45,80,0", "yes")]
         [InlineData("MeasureMode = TCOS_ROBOTIC|ConnectGPS.DataLoggingEnabled = true", "no")]
         [InlineData("MeasureMode = TCOS_ROBOTIC|ConnectGPS.DataLoggingEnabled = true", "yes|no")]
+        [InlineData("Gnss.Connected = false", "")]
+        [InlineData("Gnss.Position = ", "")]
         public void MeasurementNotTakenGivesTheFailedToTakeMeasurementError(string settings, string answers)
         {
             var host = new TestHost("MeasureTopOfStakeReport", settings.Split('|'));

@@ -81,7 +81,7 @@ class MeasureTopOfStakePanelTask : WorkflowPanelTask
             SetParamValue(param, _txtHeight.ValueText);
 
             NLLocation loc = MeasureTopOfStake(out IDeviceData device);
-            if (loc != null)
+            if (loc != null && !NLConstants.IsMissingValue(loc.z))
             {
                 double measuredZ = loc.z;
 
