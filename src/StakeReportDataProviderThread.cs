@@ -100,8 +100,6 @@ internal class ComputeReportCommand : AsynchronousCommand
 			{
 				continue;
 			}
-			sumAbsDeviation += Math.Abs(deviation);
-			sumDeviation += deviation;
 			double thickness = -9.99E+27;
 			if (SCS900ShapeObjectDB.Instance.GetSecondDesignSurface().IsLoaded())
 			{
@@ -112,6 +110,8 @@ internal class ComputeReportCommand : AsynchronousCommand
 				}
 				dataProvider.Results.MeanThickness = dataProvider.Results.MeanThickness + Math.Abs(thickness);
 			}
+			sumAbsDeviation += Math.Abs(deviation);
+			sumDeviation += deviation;
 			dataProvider.Results.PointCount++;
 			jobReportTolerance xToleranceCategory = AddPointToDBWorkflow.CompareThicknessCutFillToTolerances(deviation);
 			if (xToleranceCategory == jobReportTolerance.REPORT_IN_TOLERANCE)
@@ -130,9 +130,9 @@ internal class ComputeReportCommand : AsynchronousCommand
 			}
 			list.Add(deviation);
 		}
-		dataProvider.Results.WithinTolerancePercent = 100;
-		dataProvider.Results.HighTolerancePercent = 100;
-		dataProvider.Results.LowTolerancePercent = 100;
+		dataProvider.Results.WithinTolerancePercent = 0;
+		dataProvider.Results.HighTolerancePercent = 0;
+		dataProvider.Results.LowTolerancePercent = 0;
 		dataProvider.Results.MeanAbsoluteDeviation = 0.0;
 		dataProvider.Results.StandardDeviation = 0.0;
 		dataProvider.Results.SecondSurfaceOffset = 0.0;

@@ -66,7 +66,7 @@ namespace Brimeto.SCS900.Reports.Tests
             Assert.True(host.Run("ok"));
 
             Assert.Contains("Total points checked: 0", host.Screen);
-            Assert.Contains("In tolerance: Tolerance points: 0 / 100", host.Screen);
+            Assert.Contains("In tolerance: Tolerance points: 0 / 0", host.Screen);
             Assert.Contains("Standard deviation: 0.000", host.Screen);
         }
     }
