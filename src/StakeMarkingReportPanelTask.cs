@@ -140,7 +140,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
     }
 
     string result = name + suffix;
-    if (result.Length > 16)
+    if (result.Length > 15)
     {
       result = result.Substring(0, 15);
     }

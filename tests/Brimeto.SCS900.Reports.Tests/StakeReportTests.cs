@@ -63,7 +63,7 @@ namespace Brimeto.SCS900.Reports.Tests
         [InlineData("StakeMarking.LastStakePointName = P1", null, "P6")]
         [InlineData("StakeMarking.LastStakePointName = P1-S", "P1-S", "P2-S")]
         [InlineData("StakeMarking.UseDesignName = 1", null, "S7-S")]
-        [InlineData("StakeMarking.LastStakePointName = ABCDEFGHIJKLMN-S", null, "ABCDEFGHIJKLMN-S")]
+        [InlineData("StakeMarking.LastStakePointName = ABCDEFGHIJKLMN-S", null, "ABCDEFGHIJKLMN-")]
         [InlineData("StakeMarking.LastStakePointName = ABCDEFGHIJKLMNO-S", null, "ABCDEFGHIJKLMNO")]
         public void DefaultPointNameFollowsTheNameRules(string setting, string taken, string expected)
         {
