@@ -157,7 +157,8 @@ internal class CheckReportPanelTask : WorkflowPanelTask
 
     protected void OnChoosePhotoClicked(object sender, EventArgs e)
     {
-        IGCEditableTextControl theControl = ((IGCBitmapButtonControl)sender).ApplicationData as IGCEditableTextControl;
+        // the browse button carries its photo row; editing the row hands in the row itself
+        IGCEditableTextControl theControl = ((IGCUIControl)sender).ApplicationData as IGCEditableTextControl ?? (IGCEditableTextControl)sender;
         photoPath = theControl.ValueText.ToString();
 
         string dir = Path.Combine(AllSiteSettings.ProjectPath, OpenWOWorkflowArgs.SelectedSite.StringValue);
@@ -846,12 +847,12 @@ internal class CheckReportPanelTask : WorkflowPanelTask
 
     protected override bool OnAction()
     {
-        bool bAnyPassed = false;
+        bool bAnyFailed = false;
         foreach (CriterionRow row in m_CriteriaUIList)
         {
-            if (row.IsPassed)
+            if (!row.IsPassed)
             {
-                bAnyPassed = true;
+                bAnyFailed = true;
             }
         }
 
@@ -861,7 +862,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         {
             newlyCreatedCheckPoint = cb(Args);
 
-            if (bAnyPassed || m_bAllFailClicked)
+            if (bAnyFailed || m_bAllFailClicked)
             {
                 return SendCheckReportIssue();
             }

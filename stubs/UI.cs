@@ -262,8 +262,7 @@ namespace Brimeto.SCS900.UI
         {
             if (verb == "type")
             {
-                // editing a read-only value is handed to the row's buttons, which carry the row
-                if (ReadOnly) ValueEditing?.Invoke(BitmapButtons.FirstOrDefault() ?? this, EventArgs.Empty);
+                if (ReadOnly) ValueEditing?.Invoke(this, EventArgs.Empty);
                 else ValueText = NLSmartString.FromFixedText(arg);
             }
             else if (verb == "check")

@@ -16,9 +16,9 @@ namespace Brimeto.SCS900.Reports.Tests
     // Grade (out of tolerance) 14/15, Sealed (unknown design value) 17/18, 19 notes, 20 photo row, 21 <Fail report>, 25 point name, 26 point code.
     public class CheckReportTests
     {
-        static readonly string[] PassAll = { "click 12", "click 15", "yes", "click 18", "yes" };
+        static readonly string[] FailDepthPassRest = { "click 11", "click 15", "yes", "click 18", "yes" };
 
-        static string[] Pass(params string[] more) => PassAll.Concat(more).ToArray();
+        static string[] FailDepth(params string[] more) => FailDepthPassRest.Concat(more).ToArray();
 
         static string Screen(TestHost host) => host.Screen.Replace("\r", "");
 
@@ -90,13 +90,12 @@ namespace Brimeto.SCS900.Reports.Tests
             Assert.StartsWith("== " + SCS900Strings.Title_RecheckReport + "\n", Screen(recheck));
             Assert.Contains("ResultFailAll: False" + Environment.NewLine + "Depth: False" + Environment.NewLine, File.ReadAllText(Assert.Single(Issues(recheck))));
 
-            // first inspection with every criterion failed: the point, no upload
+            // first inspection with every criterion failed: the point and the issue
             var first = new TestHost("CheckReport");
-            Assert.True(first.Run("click 11", "click 14", "click 17", "ok"));
+            Assert.True(first.Run("click 11", "click 14", "click 17", "ok", ""));
             Assert.StartsWith("== " + SCS900Strings.Title_CheckReport + "\n", Screen(first));
             Assert.Equal("Fail,Fail,Fail", Results("CHK3"));
-            Assert.DoesNotContain("[wait]", Screen(first));
-            Assert.Empty(Issues(first));
+            Assert.Contains("Sealed: False", File.ReadAllText(Assert.Single(Issues(first))));
         }
 
         [Fact]
@@ -114,7 +113,7 @@ namespace Brimeto.SCS900.Reports.Tests
             Assert.Contains("> ok\n[message] " + SCS900Strings.Err_NotAValidValue + "\n", screen);
             Assert.Contains("> ok\n[message] Pt name exists next is: CHK3\n", screen);
             Assert.Contains(" 25. Point name: CHK3\n", screen.Substring(screen.IndexOf("exists next is")));
-            Assert.Single(Issues(host));
+            Assert.Empty(Issues(host));
             Assert.Equal("CHK3", host.Data(K.CheckPointName).ToString());
             Assert.Equal("Pass,Pass,Pass", Results("CHK3"));
         }
@@ -143,13 +142,13 @@ namespace Brimeto.SCS900.Reports.Tests
             string blocker = Path.Combine(host.Folder, "x");
             File.WriteAllText(blocker, "not a folder");
 
-            Assert.True(Play(host, Pass("ok", "").Cast<object>()
+            Assert.True(Play(host, FailDepth("ok", "").Cast<object>()
                 .Concat(new object[] { (Action)(() => File.Delete(blocker)), "yes", "cancel", "yes", "" }).ToArray()));
 
             string screen = Screen(host);
             Assert.Matches(@"\n\[question\] Warning Issue upload failed: \S[^\n]* Retry \[yes/no\] > yes\n\[wait\] press enter, or type cancel > cancel\n", screen);
             Assert.Contains("> cancel\n[question] Warning " + SCS900Strings.Msg_IssueReportUploadCancelled + " Retry [yes/no] > yes\n[wait] press enter, or type cancel > \n", screen);
-            Assert.Contains("Depth: True", File.ReadAllText(Assert.Single(Issues(host, "x"))));
+            Assert.Contains("Depth: False", File.ReadAllText(Assert.Single(Issues(host, "x"))));
         }
 
         [Fact]
@@ -203,7 +202,7 @@ namespace Brimeto.SCS900.Reports.Tests
             string outside = Path.Combine(host.Folder, "pic.jpg"), wo = Path.Combine(host.Folder, "Site", "WO.wo");
             File.WriteAllText(outside, "jpeg");
 
-            Assert.True(host.Run(Pass("click 20 0", "yes", "click 20 3", "click 20 2", "yes", "click 21 2",
+            Assert.True(host.Run(FailDepth("click 20 0", "yes", "click 20 3", "click 20 2", "yes", "click 21 2",
                 "click 21 1", outside, "yes", "click 20 3", "click 22 1", outside, "yes", "click 20 3", "click 21 3", "ok", "")));
 
             string screen = Screen(host);
@@ -219,6 +218,11 @@ namespace Brimeto.SCS900.Reports.Tests
             Assert.Contains("ImageAssignment: IMG_0001.jpg, pic(1).jpg", File.ReadAllText(Assert.Single(Issues(host))));
             // viewing row 1 after a row was added shows the photo in the work order folder
             Assert.Contains("> click 20 2\n[ImageChoose] host image viewer shows " + Path.Combine(wo, "IMG_0001.jpg") + ", ok [yes/no] > yes\n", screen);
+
+            // editing the photo row opens the picker for that row
+            var typed = new TestHost("CheckReport");
+            Assert.False(typed.Run("type 20", outside, "yes", "cancel"));
+            Assert.Contains(" 20. Photo: pic.jpg (0:Camera)", After(typed, "yes"));
         }
 
         [Fact]
@@ -254,6 +258,15 @@ namespace Brimeto.SCS900.Reports.Tests
                 AddInitialTask(task);
                 SetFinalTask(task);
             }
+        }
+
+        [Fact]
+        public void SimpleShotShowsThePointNameAndCodeAsAReport()
+        {
+            var host = new TestHost("CheckReport", "Check.SimpleShot = true");
+            host.Run("cancel");
+            Assert.Contains("report\n      Point name: CHK3\n      Point code: CHK\n", Screen(host));
+            Assert.DoesNotContain(SCS900Strings.Lbl_EditStakeoutPointNames.ToString(), Screen(host));
         }
 
         [Fact]
