@@ -245,7 +245,7 @@ namespace Brimeto.SCS900.Reports.Tests
             protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
             {
                 bool created = base.OnCreatePanel(panel, UIFactory);
-                CreateAndExecuteCheckTypeChangeWorkflow();
+                RunPointSearchWorkflow();
                 return created;
             }
         }

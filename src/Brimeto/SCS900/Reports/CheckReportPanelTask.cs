@@ -27,7 +27,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
 
     private List<CriterionRow> m_CriteriaUIList = new List<CriterionRow>();
     private List<IGCUIControl> m_UIControlList = new List<IGCUIControl>();
-    protected List<IGCEditableTextControl> pointEditors = new List<IGCEditableTextControl>();
+    protected List<IGCEditableTextControl> photoEditors = new List<IGCEditableTextControl>();
     private List<string> m_singleShotPhotos = new List<string>();
 
     private IGCEditableTextControl m_notesTextControl;
@@ -65,7 +65,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
     private IGCEditableTextControl m_verticalOffsetTextControl;
     private IGCBitmapButtonControl m_btnVerticalOffsetHistory;
 
-    private const int MaxBarcodeCount = 3;
+    private const int MaxPhotoCount = 3;
     #endregion  // Private Members
 
     public CheckReportPanelTask(IWorkflowArgs args)
@@ -78,16 +78,16 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         get { return SCS900Strings.Lbl_Report; }
     }
 
-    protected void CreateAndExecuteCheckTypeChangeWorkflow()
+    protected void RunPointSearchWorkflow()
     {
-        IWorkflow checkTypeChangeWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.SearchForPtsFromCheckLocation);
-        checkTypeChangeWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchFromCheckLocationWorkflow, true);
-        checkTypeChangeWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchRadiusWorkflow, true);
+        IWorkflow searchWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.SearchForPtsFromCheckLocation);
+        searchWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchFromCheckLocationWorkflow, true);
+        searchWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchRadiusWorkflow, true);
         IFeature theFeat = (IFeature)Args.GetData(BaseWorkflowArgs.Feature_Data);
-        if (theFeat.ExecuteWorkflow(checkTypeChangeWorkflow))
+        if (theFeat.ExecuteWorkflow(searchWorkflow))
         {
             string strPtName = null;
-            object obj = checkTypeChangeWorkflow.Args.GetData(WorkflowArgsConstants.FoundDesignPointName);
+            object obj = searchWorkflow.Args.GetData(WorkflowArgsConstants.FoundDesignPointName);
             if (obj != null)
             {
                 strPtName = (string)obj;
@@ -95,11 +95,11 @@ internal class CheckReportPanelTask : WorkflowPanelTask
                 SetBoolParamValue(CheckMarkingWorkflowArgs.LastChkCodeEntered, false);
             }
         }
-        checkTypeChangeWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchFromCheckLocationWorkflow, null);
-        checkTypeChangeWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchRadiusWorkflow, null);
+        searchWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchFromCheckLocationWorkflow, null);
+        searchWorkflow.Args.SetData(WorkflowArgsConstants.IndicateSearchRadiusWorkflow, null);
     }
 
-    protected void OnStartCheckTypeChangeReport(object sender, EventArgs e)
+    protected void OnPointCodeChanged(object sender, EventArgs e)
     {
         if (!(CheckMarkingWorkflowArgs.LastChkCodeEntered.BoolValue))
         {
@@ -138,7 +138,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         m_viewPhotoButton.Click += OnViewPhotoClicked;
         theNewControl.AddBitmapButton(m_viewPhotoButton);
 
-        if (pointEditors.Count == 0)
+        if (photoEditors.Count == 0)
         {
             m_addPhotoRowButton = GetUIFactory().CreateBitmapButtonControl(UIBitmapButton.AddPhoto);
             theNewControl.AddBitmapButton(m_addPhotoRowButton);
@@ -310,22 +310,22 @@ internal class CheckReportPanelTask : WorkflowPanelTask
             measurementLocTypeControl.StaticText = SCS900Strings.Lbl_MeasurementLocation;
             m_locationControl.AddLeftControl(measurementLocTypeControl);
 
-            IGCStaticTextControl dissPtTextControl = UIFactory.CreateStaticTextControl();
+            IGCStaticTextControl measurementLocValueControl = UIFactory.CreateStaticTextControl();
             if (m_CheckData.MeasurementType == CheckMeasurementType.TopOfPipe)
             {
-                dissPtTextControl.StaticText = SCS900Strings.Txt_TopOfPipe;
+                measurementLocValueControl.StaticText = SCS900Strings.Txt_TopOfPipe;
             }
             else if (m_CheckData.MeasurementType == CheckMeasurementType.TopOfBell)
             {
-                dissPtTextControl.StaticText = SCS900Strings.Txt_TopOfBell;
+                measurementLocValueControl.StaticText = SCS900Strings.Txt_TopOfBell;
             }
             else if (m_CheckData.MeasurementType == CheckMeasurementType.Invert)
             {
-                dissPtTextControl.StaticText = SCS900Strings.Txt_InvertLocation;
+                measurementLocValueControl.StaticText = SCS900Strings.Txt_InvertLocation;
             }
 
-            dissPtTextControl.AutomationName = measurementLocTypeControl.StaticText.ToUSEnglish();
-            m_locationControl.AddRightControl(dissPtTextControl);
+            measurementLocValueControl.AutomationName = measurementLocTypeControl.StaticText.ToUSEnglish();
+            m_locationControl.AddRightControl(measurementLocValueControl);
             m_locationControl.ShouldShowDivider = true;
             panel.AddControl(m_locationControl);
         }
@@ -349,7 +349,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         if (m_CheckData.TieMeasurementToLastReport && !m_bCriteriaChanged)
         {
             m_copyReportButton = uiFactory.CreateButtonGroupControl();
-            m_copyReportButton.AddButton(SCS900Strings.Btn_CopyReport, OnFailCopyReport);
+            m_copyReportButton.AddButton(SCS900Strings.Btn_CopyReport, OnCopyReportClicked);
             panel.AddControl(m_copyReportButton);
         }
 
@@ -415,7 +415,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
                     m_selectFxlCodeSpacer.AutoWidth = 0;
                     m_selectFxlCodeButton = UIFactory.CreateButtonGroupControl();
                     m_selectFxlCodeButton.Width = 1000;
-                    m_selectFxlCodeButton.AddButton(SCS900Strings.Btn_SelectFXLCode, (sender, e) => CreateAndExecuteCheckTypeChangeWorkflow());
+                    m_selectFxlCodeButton.AddButton(SCS900Strings.Btn_SelectFXLCode, (sender, e) => RunPointSearchWorkflow());
                 }
                 else
                 {
@@ -423,11 +423,11 @@ internal class CheckReportPanelTask : WorkflowPanelTask
                     m_selectFxlCodeSpacer.AutoWidth = 50;
                     m_selectFxlCodeButton = UIFactory.CreateButtonGroupControl();
                     m_selectFxlCodeButton.AutoWidth = 50;
-                    m_selectFxlCodeButton.AddButton(SCS900Strings.Btn_SelectFXLCode, (sender, e) => CreateAndExecuteCheckTypeChangeWorkflow());
+                    m_selectFxlCodeButton.AddButton(SCS900Strings.Btn_SelectFXLCode, (sender, e) => RunPointSearchWorkflow());
                 }
             }
 
-            m_pointCodeEditTextControl.TextChanged += OnStartCheckTypeChangeReport;
+            m_pointCodeEditTextControl.TextChanged += OnPointCodeChanged;
         }
 
         if (m_editPointNamesCheckBox != null)
@@ -586,13 +586,13 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         m_notesTextControl.LabelText = SCS900Strings.Lbl_Notes;
         m_UIControlList.Add(m_notesTextControl);
 
-        if (pointEditors.Count == 0)
+        if (photoEditors.Count == 0)
         {
             IGCEditableTextControl theCameraControl = AddPhotoCapturer();
-            pointEditors.Add(theCameraControl);
+            photoEditors.Add(theCameraControl);
         }
 
-        foreach (IGCEditableTextControl theControl in pointEditors)
+        foreach (IGCEditableTextControl theControl in photoEditors)
         {
             m_UIControlList.Add(theControl);
         }
@@ -676,7 +676,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
             {
                 if (ShowYesNoMessage(SCS900Strings.Warning_OverwriteCheckResults) == MessageBoxResultType.Yes)
                 {
-                    FailReportDataValid();
+                    CopyPreviousInspectionResults();
                 }
                 bHandled = true;
                 break;
@@ -685,18 +685,17 @@ internal class CheckReportPanelTask : WorkflowPanelTask
 
         if (!bHandled)
         {
-            FailReportDataValid();
+            CopyPreviousInspectionResults();
         }
     }
 
-    private bool FailReportDataValid()
+    private bool CopyPreviousInspectionResults()
     {
         JOB_INSPECTION_RESULT[] criteriaList = (JOB_INSPECTION_RESULT[])((IGCShapeObject)m_CheckData.PreviousInspectionPoint)[PointAttributes.InspectionCritieraResults];
 
-        var tempCriteriaList = SCS900ShapeObjectDB.Instance.InspectionDataManager.GetCriteriaCollectionFromResults(criteriaList);
+        var previousCriteria = SCS900ShapeObjectDB.Instance.InspectionDataManager.GetCriteriaCollectionFromResults(criteriaList);
 
-        int TempCriteriaListCount = tempCriteriaList.Count;
-        for (int i = 0; i < TempCriteriaListCount; ++i)
+        for (int i = 0; i < previousCriteria.Count; ++i)
         {
             m_CriteriaUIList[i].SetResult(criteriaList[i].eInspectionResult == jobInspectionResultType.Pass);
         }
@@ -831,7 +830,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         GlobalData.bStakeReportDiagram = false;
 
         m_singleShotPhotos.Clear();
-        foreach (IGCEditableTextControl textControl in pointEditors)
+        foreach (IGCEditableTextControl textControl in photoEditors)
         {
             string controlData = textControl.ValueText.ToString();
             if (controlData.Length != 0)
@@ -968,13 +967,13 @@ internal class CheckReportPanelTask : WorkflowPanelTask
 
     void OnAddPhotoRow(object sender, EventArgs e)
     {
-        if (pointEditors.Count >= MaxBarcodeCount)
+        if (photoEditors.Count >= MaxPhotoCount)
         {
             return;
         }
         photoPath = string.Empty;
         IGCEditableTextControl theNewControl = AddPhotoCapturer();
-        pointEditors.Add(theNewControl);
+        photoEditors.Add(theNewControl);
         criteriaPanel.AddControlBefore(theNewControl, m_allFailButton);
         RefreshPanelDisplay(true);
     }
@@ -983,7 +982,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
     {
         IGCEditableTextControl theControl = ((IGCUIControl)sender).ApplicationData as IGCEditableTextControl;
 
-        if (pointEditors.Count == 1)
+        if (photoEditors.Count == 1)
         {
             // the last row stays, so only reset its value
             photoPath = string.Empty;
@@ -991,7 +990,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
             return;
         }
 
-        pointEditors.Remove(theControl);
+        photoEditors.Remove(theControl);
         criteriaPanel.RemoveControl(theControl);
         RefreshPanelDisplay(true);
         ((IDisposable)theControl).Dispose();
@@ -1002,7 +1001,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         RefreshPanelDisplay();
     }
 
-    void OnFailCopyReport(object sender, EventArgs e)
+    void OnCopyReportClicked(object sender, EventArgs e)
     {
         CopyLastReport();
     }
@@ -1231,20 +1230,20 @@ internal class CheckReportPanelTask : WorkflowPanelTask
 
         private void OnPassClick(object sender, EventArgs e)
         {
-            NLSmartString tooltoleranceMsg = null;
-            MessageBoxResultType outofmessage;
+            NLSmartString warningMsg = null;
+            MessageBoxResultType answer;
 
             if (m_bPassed == false)
             {
-                bool DataIsExpectedKnowledgeCode = reportCriterion.DataModel.UsingLowAccuracyGNSS;
-                if (!DataIsExpectedKnowledgeCode)
+                bool bLowAccuracyGnss = reportCriterion.DataModel.UsingLowAccuracyGNSS;
+                if (!bLowAccuracyGnss)
                 {
                     // Verify the instrument is in tolerance
                     if (reportCriterion.ToleranceState != null && reportCriterion.ToleranceState == CheckToleranceStates.OutsideAbsoluteTolerance)
                     {
-                        tooltoleranceMsg = NLSmartString.FromFixedText(SCS900Strings.Title_Warning, SCS900Strings.Warning_PosOutOfTolerance, SCS900Strings.Query_PassItAnyway);
-                        outofmessage = m_UIFactory.ShowMessageBox(SCS900Strings.Title_Question, tooltoleranceMsg, MessageBoxType.YesNo);
-                        if (outofmessage != MessageBoxResultType.Yes)
+                        warningMsg = NLSmartString.FromFixedText(SCS900Strings.Title_Warning, SCS900Strings.Warning_PosOutOfTolerance, SCS900Strings.Query_PassItAnyway);
+                        answer = m_UIFactory.ShowMessageBox(SCS900Strings.Title_Question, warningMsg, MessageBoxType.YesNo);
+                        if (answer != MessageBoxResultType.Yes)
                         {
                             m_passControl.Pressed = false;
                             return;
@@ -1253,9 +1252,9 @@ internal class CheckReportPanelTask : WorkflowPanelTask
                 }
                 if (reportCriterion.WasDesignValueNotSupported)
                 {
-                    tooltoleranceMsg = NLSmartString.FromFixedText(SCS900Strings.Title_Warning, SCS900Strings.Warning_UnknownDesignValueType, SCS900Strings.Query_PassItAnyway);
-                    outofmessage = m_UIFactory.ShowMessageBox(SCS900Strings.Title_Question, tooltoleranceMsg, MessageBoxType.YesNo);
-                    if (outofmessage != MessageBoxResultType.Yes)
+                    warningMsg = NLSmartString.FromFixedText(SCS900Strings.Title_Warning, SCS900Strings.Warning_UnknownDesignValueType, SCS900Strings.Query_PassItAnyway);
+                    answer = m_UIFactory.ShowMessageBox(SCS900Strings.Title_Question, warningMsg, MessageBoxType.YesNo);
+                    if (answer != MessageBoxResultType.Yes)
                     {
                         m_passControl.Pressed = false;
                         return;
