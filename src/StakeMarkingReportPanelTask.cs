@@ -90,7 +90,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
     workflow.Args.SetData(StakeMarkingWorkflowArgs.HeightMode, null);
   }
 
-  protected void OnPointNameChanged(object s, EventArgs e)
+  protected void OnPointCodeChanged(object s, EventArgs e)
   {
     if (!StakeMarkingWorkflowArgs.LastStkCodeEntered.BoolValue)
       SetBoolParamValue(StakeMarkingWorkflowArgs.LastStkCodeEntered, true);
@@ -170,12 +170,12 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
         /// Point In Tolerance status layout
         m_ptInTolCompound = UIFactory.CreateCompoundControl();
 
-        ReportGroupDataItem<bool> startDataItem = inToleranceReport.GetReportGroupItem(8) as ReportGroupDataItem<bool>;
+        ReportGroupDataItem<bool> inTolDataItem = inToleranceReport.GetReportGroupItem(8) as ReportGroupDataItem<bool>;
 
         bool bInTol = false;
-        if (startDataItem != null)
+        if (inTolDataItem != null)
         {
-          bInTol = startDataItem.Data;
+          bInTol = inTolDataItem.Data;
         }
 
         m_ptInTolBitmap = UIFactory.CreateBitmapControl();
@@ -218,7 +218,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
       m_UseDesignNameCheckCtl = UIFactory.CreateCheckBoxGroupControl();
       m_UseDesignNameCheckCtl.ItemClick += new ItemClickHandler(OnUsePlannedPointName);
       m_iNameGrpHandle = m_UseDesignNameCheckCtl.AddCheckBox(SCS900Strings.Lbl_EditStakeoutPointNames);
-      m_UseDesignNameCheckCtl.SetChecked(m_iNameGrpHandle, (StakeMarkingWorkflowArgs.UseDesignName.IntValue == 0) ? true : false);
+      m_UseDesignNameCheckCtl.SetChecked(m_iNameGrpHandle, StakeMarkingWorkflowArgs.UseDesignName.IntValue == 0);
       panel.AddControl(m_UseDesignNameCheckCtl);
     }
 
@@ -271,7 +271,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
           m_fxlBtnsCtl.AddButton(SCS900Strings.Btn_SelectFXLCode, OnFXLStake);
         }
       }
-      m_ptCodeEditCtl.TextChanged += new EventHandler(OnPointNameChanged);
+      m_ptCodeEditCtl.TextChanged += new EventHandler(OnPointCodeChanged);
     }
 
     if (m_UseDesignNameCheckCtl != null)
@@ -291,8 +291,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
       /// "Point" Line Panel - Wizard Prompt
       UI.IGCReportControl pointReportCtl = UIFactory.CreateReportControl();
 
-      ReportGroupItem item = null;
-      item = new ReportGroupItem();
+      ReportGroupItem item = new ReportGroupItem();
 
       item.AddItem(m_ptEditCtl.LabelText, m_ptEditCtl.ValueText);
       item.AddItem(m_ptCodeEditCtl.LabelText, m_ptCodeEditCtl.ValueText);
@@ -389,8 +388,7 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
 
   private void OnUsePlannedPointName(int itemId)
   {
-    IntParam param = StakeMarkingWorkflowArgs.UseDesignName;
-    SetIntParamValue(param, (!m_UseDesignNameCheckCtl.IsChecked(itemId)) ? 1 : 0);
+    SetIntParamValue(StakeMarkingWorkflowArgs.UseDesignName, (!m_UseDesignNameCheckCtl.IsChecked(itemId)) ? 1 : 0);
 
     m_ptEditCtl.ValueText = GetDefaultPointName();
 
@@ -404,38 +402,33 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
   protected override bool OnValidateData(out NLSmartString errorMsg)
   {
     ///check if the input for StakeOut name is valid
-    NLSmartString result = NLSmartString.Empty;
-    errorMsg = result;
+    errorMsg = NLSmartString.Empty;
 
     if (m_ptEditCtl.ValueText.IsEmpty())
     {
-      result = SCS900Strings.Err_DisplayName;
-      errorMsg = result;
+      errorMsg = SCS900Strings.Err_DisplayName;
       return false;
     }
 
     if (SCS900ShapeObjectDB.Instance.IsValidPointName(m_ptEditCtl.ValueText.ToString(), true) == false)
     {
-      result = SCS900Strings.Err_NotAValidValue;
-      errorMsg = result;
+      errorMsg = SCS900Strings.Err_NotAValidValue;
       return false;
     }
 
     if (SCS900ShapeObjectDB.Instance.GetPointByName(m_ptEditCtl.ValueText.ToString()) != null)
     {
       string candidateName = SCS900ShapeObjectDB.Instance.GetNextAvailablePointName(m_ptEditCtl.ValueText.ToString());
-      NLSmartString errorStr = null;
       IShapeObject nextPt = SCS900ShapeObjectDB.Instance.GetPointByName(candidateName);
       if (nextPt != null)
       {
-        errorStr = SCS900Strings.Err_PtNameFailAnyways;
+        errorMsg = SCS900Strings.Err_PtNameFailAnyways;
       }
       else
       {
-        errorStr = SCS900Strings.Err_PtNameExistsNextIsFormat(m_ptEditCtl.ValueText);
+        errorMsg = SCS900Strings.Err_PtNameExistsNextIsFormat(m_ptEditCtl.ValueText);
         m_ptEditCtl.ValueText = NLSmartString.FromFixedText(candidateName);
       }
-      errorMsg = errorStr;
       return false;
     }
 
@@ -459,17 +452,14 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
 
   protected override bool OnAction()
   {
-    bool bFirstTime = GlobalData.bStakeReportDiagram;
-
-    if (bFirstTime)
+    if (GlobalData.bStakeReportDiagram)
     {
       NLSmartString name = GetDefaultPointName();
 
       string code = ((GetData(SCS900Data.LastRCSEntered) == null) ? string.Empty : GetData(SCS900Data.LastRCSEntered).ToString());
-      NLSmartString code1 = NLSmartString.FromFixedText(code);
 
       SetData(SCS900Data.SelectedStakePointName, name);
-      SetData(SCS900Data.LastRCSEntered, code1);
+      SetData(SCS900Data.LastRCSEntered, NLSmartString.FromFixedText(code));
       SetParamValue(StakeMarkingWorkflowArgs.LastStakePointName, name);
     }
 
