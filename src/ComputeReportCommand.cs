@@ -28,7 +28,7 @@ internal class ComputeReportCommand : AsynchronousCommand
 	{
 		WorkflowArgsQuickModifier workflowArgsQuickModifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ComputeCoverageMapArgs));
 		workflowArgsQuickModifier.SetBoolValue(MapOptionArgs.CVMap_NeedUpdateElevation, true);
-		workflowArgsQuickModifier.SetValue((Param)MapOptionArgs.CVMap_LastComputedDesignName, NLSmartString.Empty);
+		workflowArgsQuickModifier.SetValue(MapOptionArgs.CVMap_LastComputedDesignName, NLSmartString.Empty);
 		SCS900ShapeObjectDB.Instance.UpdateDesignElevations();
 		PopulateDataProvider();
 		return true;
@@ -50,7 +50,7 @@ internal class ComputeReportCommand : AsynchronousCommand
 
 	private double GetDesignElevation(IGCPoint point)
 	{
-		double value = -9.99E+27;
+		double value = NLConstants.MissingValue;
 		if (SCS900ShapeObjectDB.Instance.GetSecondDesignSurface().IsLoaded())
 		{
 			if (MapOptionArgs.CVMap_NeedUpdateElevation.BoolValue)
@@ -85,12 +85,12 @@ internal class ComputeReportCommand : AsynchronousCommand
 	private void PopulateDataProvider()
 	{
 		dataProvider.Results = new ReportResults();
-		List<double> list = new List<double>();
+		List<double> deviations = new List<double>();
 		double sumAbsDeviation = 0.0;
 		double sumDeviation = 0.0;
 		foreach (IGCPoint point in SCS900ShapeObjectDB.Instance.GetAllPoints(new NLExtents(), 8u))
 		{
-			double deviation = -9.99E+27;
+			double deviation = NLConstants.MissingValue;
 			double designElevation = GetDesignElevation(point);
 			if (!NLConstants.IsMissingValue(designElevation) && !NLConstants.IsMissingValue(((INLPointLocation)point).Location.z))
 			{
@@ -100,7 +100,7 @@ internal class ComputeReportCommand : AsynchronousCommand
 			{
 				continue;
 			}
-			double thickness = -9.99E+27;
+			double thickness = NLConstants.MissingValue;
 			if (SCS900ShapeObjectDB.Instance.GetSecondDesignSurface().IsLoaded())
 			{
 				SCS900ShapeObjectDB.Instance.GetSecondDesignSurface().GetThicknessToSurface(((INLPointLocation)point).Location, (SurfaceOffsetType)MeasurementSettingWorkflowArgs.SecondSurfaceOffsetType.IntValue, ref thickness);
@@ -113,22 +113,22 @@ internal class ComputeReportCommand : AsynchronousCommand
 			sumAbsDeviation += Math.Abs(deviation);
 			sumDeviation += deviation;
 			dataProvider.Results.PointCount++;
-			jobReportTolerance xToleranceCategory = AddPointToDBWorkflow.CompareThicknessCutFillToTolerances(deviation);
-			if (xToleranceCategory == jobReportTolerance.REPORT_IN_TOLERANCE)
+			jobReportTolerance toleranceCategory = AddPointToDBWorkflow.CompareThicknessCutFillToTolerances(deviation);
+			if (toleranceCategory == jobReportTolerance.REPORT_IN_TOLERANCE)
 			{
 				dataProvider.Results.WithinToleranceCount++;
 			}
-			else if (xToleranceCategory == jobReportTolerance.REPORT_BELOW_TOLERANCE)
+			else if (toleranceCategory == jobReportTolerance.REPORT_BELOW_TOLERANCE)
 			{
 				dataProvider.Results.MaxLowDeviation = Math.Max(dataProvider.Results.MaxLowDeviation, NLMath.Abs(deviation));
 				dataProvider.Results.LowToleranceCount++;
 			}
-			else if (xToleranceCategory == jobReportTolerance.REPORT_ABOVE_TOLERANCE)
+			else if (toleranceCategory == jobReportTolerance.REPORT_ABOVE_TOLERANCE)
 			{
 				dataProvider.Results.MaxHighDeviation = Math.Max(dataProvider.Results.MaxHighDeviation, NLMath.Abs(deviation));
 				dataProvider.Results.HighToleranceCount++;
 			}
-			list.Add(deviation);
+			deviations.Add(deviation);
 		}
 		dataProvider.Results.WithinTolerancePercent = 0;
 		dataProvider.Results.HighTolerancePercent = 0;
@@ -158,14 +158,14 @@ internal class ComputeReportCommand : AsynchronousCommand
 		double meanDeviation = 0.0;
 		if (dataProvider.Results.PointCount > 0)
 		{
-			dataProvider.Results.WithinTolerancePercent = (int)Math.Round((double)dataProvider.Results.WithinToleranceCount / (double)dataProvider.Results.PointCount * 100.0);
-			dataProvider.Results.HighTolerancePercent = (int)Math.Round((double)dataProvider.Results.HighToleranceCount / (double)dataProvider.Results.PointCount * 100.0);
-			dataProvider.Results.LowTolerancePercent = (int)Math.Round((double)dataProvider.Results.LowToleranceCount / (double)dataProvider.Results.PointCount * 100.0);
+			dataProvider.Results.WithinTolerancePercent = (int)Math.Round((double)dataProvider.Results.WithinToleranceCount / dataProvider.Results.PointCount * 100.0);
+			dataProvider.Results.HighTolerancePercent = (int)Math.Round((double)dataProvider.Results.HighToleranceCount / dataProvider.Results.PointCount * 100.0);
+			dataProvider.Results.LowTolerancePercent = (int)Math.Round((double)dataProvider.Results.LowToleranceCount / dataProvider.Results.PointCount * 100.0);
 			dataProvider.Results.MeanAbsoluteDeviation = sumAbsDeviation / dataProvider.Results.PointCount;
 			dataProvider.Results.MeanThickness = dataProvider.Results.MeanThickness / dataProvider.Results.PointCount;
 			meanDeviation = sumDeviation / dataProvider.Results.PointCount;
 		}
-		foreach (double item in list)
+		foreach (double item in deviations)
 		{
 			dataProvider.Results.StandardDeviation += (item - meanDeviation) * (item - meanDeviation);
 		}
@@ -186,7 +186,7 @@ internal class ComputeReportCommand : AsynchronousCommand
 			return;
 		}
 		WorkflowArgsQuickModifier workflowArgsQuickModifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(MapOptionArgs));
-		workflowArgsQuickModifier.SetValue((Param)MapOptionArgs.CVMap_LastComputedDesignName, (NLSmartString)(SCS900ShapeObjectDB.Instance.GetDesignSurface().IsRoad() ? NLSmartString.FromFixedText(SCS900ShapeObjectDB.Instance.GetWorkingAlignment().Name) : NLSmartString.FromFixedText(SCS900ShapeObjectDB.Instance.GetDesignSurface().GetDesignName())));
+		workflowArgsQuickModifier.SetValue(MapOptionArgs.CVMap_LastComputedDesignName, SCS900ShapeObjectDB.Instance.GetDesignSurface().IsRoad() ? NLSmartString.FromFixedText(SCS900ShapeObjectDB.Instance.GetWorkingAlignment().Name) : NLSmartString.FromFixedText(SCS900ShapeObjectDB.Instance.GetDesignSurface().GetDesignName()));
 		workflowArgsQuickModifier.SetBoolValue(MapOptionArgs.CVMap_NeedUpdateElevation, false);
 	}
 }

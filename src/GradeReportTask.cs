@@ -116,7 +116,7 @@ class GradeReportTask : WorkflowPanelTask
 
         dispReport = new Report();
         
-        //按表格进行显示 创建一个页面
+        // Show the results as a table
         ReportGroupItem group;
         group = new ReportGroupItem();
 
