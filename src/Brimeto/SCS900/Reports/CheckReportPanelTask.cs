@@ -162,7 +162,7 @@ internal class CheckReportPanelTask : WorkflowPanelTask
         photoPath = theControl.ValueText.ToString();
 
         string dir = Path.Combine(AllSiteSettings.ProjectPath, OpenWOWorkflowArgs.SelectedSite.StringValue);
-        dir = Path.Combine(dir, ((Param)OpenWOWorkflowArgs.SelectedWorkOrder).Value + ".wo");
+        dir = Path.Combine(dir, OpenWOWorkflowArgs.SelectedWorkOrder.Value + ".wo");
 
         string imageExt = ".jpeg;.jpg";
         IWorkflow photoPicker = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.FilePicker);
