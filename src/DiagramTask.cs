@@ -48,7 +48,7 @@ internal class DiagramTask : WorkflowPanelTask
     {
         get 
         {
-            return base.GetUIFactory().Application.IsWVGAUIMode ? false : true;
+            return !base.GetUIFactory().Application.IsWVGAUIMode;
         }
     }
 

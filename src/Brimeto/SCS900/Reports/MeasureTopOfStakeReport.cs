@@ -25,10 +25,10 @@ namespace Brimeto.SCS900.Reports
         public MeasureTopOfStakeReport(IWorkflowArgs args)
             : base(args)
         {
-            MeasureTopOfStakePanelTask masureTopOfStakeTask = new MeasureTopOfStakePanelTask(Args);
+            MeasureTopOfStakePanelTask measureTopOfStakeTask = new MeasureTopOfStakePanelTask(Args);
             SetActionButtonText(SCS900Strings.Btn_Measure);
-            AddInitialTask(masureTopOfStakeTask);
-            SetFinalTask(masureTopOfStakeTask);
+            AddInitialTask(measureTopOfStakeTask);
+            SetFinalTask(measureTopOfStakeTask);
         }
 
         protected override bool OnWorkflowAccept()
@@ -77,8 +77,7 @@ class MeasureTopOfStakePanelTask : WorkflowPanelTask
         IDataValidation validator = Validators.Instance.GetDoubleValidator(DoubleValidateTypes.Positive | DoubleValidateTypes.DimensionValue);
         if (validator.Validate(_txtHeight.ValueText))
         {
-            DoubleParam param = StakeoutSettingArgs.TopOfStakePoleHt;
-            SetParamValue(param, _txtHeight.ValueText);
+            SetParamValue(StakeoutSettingArgs.TopOfStakePoleHt, _txtHeight.ValueText);
 
             NLLocation loc = MeasureTopOfStake(out IDeviceData device);
             if (loc != null && !NLConstants.IsMissingValue(loc.z))
@@ -100,8 +99,8 @@ class MeasureTopOfStakePanelTask : WorkflowPanelTask
                     return false;
                 }
 
-                double totalPipeLen = StakeoutSettingArgs.BottomOfStake.DoubleValue + StakeoutSettingArgs.TopOfStake.DoubleValue;
-                if (stakeHeight < totalPipeLen)
+                double totalStakeLen = StakeoutSettingArgs.BottomOfStake.DoubleValue + StakeoutSettingArgs.TopOfStake.DoubleValue;
+                if (stakeHeight < totalStakeLen)
                 {
                     errorMsg = SCS900Strings.Err_StakeTooShort;
                     return false;
