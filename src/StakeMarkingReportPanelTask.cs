@@ -44,22 +44,22 @@ class StakeMarkingReportPanelTask : WorkflowPanelTask
 
   protected virtual bool IsReportItemEnabled(uint report_setting)
   {
-    uint result = (uint)GetData(SCS900Data.StakeoutPointValueTypes);
+    uint enabledItems = (uint)GetData(SCS900Data.StakeoutPointValueTypes);
 
     switch (report_setting)
     {
       case 0:
         return true;
       case 64:
-        if ((result & 64) != 0)
+        if ((enabledItems & 64) != 0)
           return true;
         break;
       case 512:
-        if ((result & 512) != 0)
+        if ((enabledItems & 512) != 0)
           return true;
         break;
       case 1024:
-        if ((result & 1024) != 0)
+        if ((enabledItems & 1024) != 0)
           return true;
         break;
     }
